@@ -15,7 +15,7 @@ using System.Windows;
 
 namespace KA_Upgrade.DLL_Common
 {
-    public class PublicFuntion_Common
+    public static class PublicFuntion_Common
     {
         /// <summary>
         ///异或校验  
@@ -188,7 +188,7 @@ namespace KA_Upgrade.DLL_Common
         /// <param name="First"></param>
         /// <param name="Second"></param>
         /// <returns></returns>
-        public static byte[] MergerByteArray(byte[] First, byte[] Second)
+        public static byte[] MergerByteArray(this byte[] First, byte[] Second)
         {
             // Returns a new array holding First followed by Second; neither input is changed.
             Byte[] ret = new Byte[First.Length + Second.Length];
@@ -222,7 +222,7 @@ namespace KA_Upgrade.DLL_Common
         /// <param name="bytes"></param>
         /// <param name="type"></param>
         /// <returns></returns>
-        public static Object ByteToStruct(byte[] bytes, Type type)
+        public static Object ByteToStruct(this byte[] bytes, Type type)
         {
             // Returns null when bytes is shorter than the marshalled size of type; bytes beyond
             // that size are ignored.
@@ -245,7 +245,7 @@ namespace KA_Upgrade.DLL_Common
         /// <param name="startIndex">开始索引</param>
         /// <param name="len">获取数据长度</param>
         /// <returns></returns>
-        public static byte[] ClipByteArray(byte[] bytes, int startIndex, int len)
+        public static byte[] ClipByteArray(this byte[] bytes, int startIndex, int len)
         {
             // A request longer than the source, or one starting past its end, returns len zero
             // bytes instead of copying.
@@ -395,7 +395,7 @@ namespace KA_Upgrade.DLL_Common
         /// </summary>
         /// <param name="bytes"></param>
         /// <returns></returns>
-        public static string BysteToString(byte[] bytes)
+        public static string BysteToString(this byte[] bytes)
         {
             // Decodes UTF-8 up to the first zero byte, or the whole array when there is none, e.g.
             // {0x48, 0x69, 0x00, 0x41} gives "Hi".
@@ -599,7 +599,7 @@ namespace KA_Upgrade.DLL_Common
     class RS485Heard_Struct
     {
 
-        public static byte[] SendUnicasttData(byte cmd, byte ack, byte pktCnt, UInt16 pktId, byte[] sendData)
+        public static byte[] SendUnicasttData(byte cmd, byte ack, UInt16 pktCnt, UInt16 pktId, byte[] sendData)
         {
             // Fills a packet_t header with the command, ack, packet count, packet id and payload
             // length, marshals it with StructToBytes, and returns the header bytes followed by the
