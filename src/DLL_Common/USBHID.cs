@@ -73,9 +73,7 @@ namespace KA_Upgrade.DLL_Common
                 }
                 if (len > 0 && DataReceived != null)
                 {
-                    byte[] data = new byte[len - 1];
-                    Array.Copy(buff, 1, data, 0, len - 1);
-                    DataReceived(this, new report(buff[0], data));
+                    DataReceived(this, new report(buff[0], buff.ClipByteArray(1, len - 1)));
                 }
             }
         }
