@@ -247,11 +247,11 @@ namespace KA_Upgrade.DLL_Common
         /// <returns></returns>
         public static byte[] ClipByteArray(this byte[] bytes, int startIndex, int len)
         {
-            // A request longer than the source, or one starting past its end, returns len zero
+            // A request that runs past the end of the source, or starts past it, returns len zero
             // bytes instead of copying.
             int fromLen = bytes.Length;
             byte[] toBytes = new byte[len];
-            if (len > fromLen || startIndex >= fromLen)
+            if (startIndex + len > fromLen || startIndex >= fromLen)
             {
                 return toBytes;
             }

@@ -22,7 +22,7 @@ namespace KA_Upgrade.Tests
             Assert.Equal(new byte[] { 2, 3 }, data.ClipByteArray(1, 2));
             Assert.Equal(new byte[5], data.ClipByteArray(0, 5));
             Assert.Equal(new byte[2], data.ClipByteArray(4, 2));
-            Assert.ThrowsAny<ArgumentException>(() => data.ClipByteArray(3, 2));
+            Assert.Equal(new byte[2], data.ClipByteArray(3, 2));
             Assert.Null(data.ByteToStruct(typeof(packet_t)));
             Assert.Equal(new short[] { 2, 3 }, PublicFuntion_Common.ClipShortArray(new short[] { 1, 2, 3 }, 1, 2));
             Assert.Equal(new short[4], PublicFuntion_Common.ClipShortArray(new short[] { 1, 2, 3 }, 0, 4));
