@@ -682,7 +682,7 @@ namespace KA_Upgrade.DLL_Common
 
         /// <summary>
         /// Static queue shared by all instances; EnqueueTask, EnqueueTask2 and the timer thread add
-        /// to it, and only the worker removes from it.
+        /// to it, and only the worker removes from it, each while holding a lock on the queue.
         /// </summary>
         static System.Collections.Generic.Queue<Data_Return> _tasks = new System.Collections.Generic.Queue<Data_Return>();
 
@@ -739,8 +739,8 @@ namespace KA_Upgrade.DLL_Common
             _worker.Start();
             _monitor = new System.Threading.Thread(MonitorFun);
             _monitor.Start();
-            // Dispose joins only _worker; this timer thread leaves its loop on its own within
-            // about 150 ms once isKillThread is false.
+            // Dispose joins _worker and this timer thread, which leaves its loop within about
+            // 150 ms once isKillThread is false.
             _timingPress = new System.Threading.Thread(TimingPressFun);
             _timingPress.Start();
         }
@@ -771,7 +771,7 @@ namespace KA_Upgrade.DLL_Common
                         revPntBack = -1;
                         if (!revPntBack.Equals(-1))
                             continue;
-                        task = _tasks.Dequeue();
+                        lock (_tasks) task = _tasks.Dequeue();
                         if (task == null)
                             continue;
                         // forStop is set back to true so that a stop aimed at an earlier task does
@@ -889,7 +889,7 @@ namespace KA_Upgrade.DLL_Common
                     // This Equals is reference equality, because Data_Return does not override it;
                     // a new object with identical contents is queued again.
                     if (!one.Equals(lastTask)) {
-                        _tasks.Enqueue(one);
+                        lock (_tasks) _tasks.Enqueue(one);
                         _wh.Set();
                         lastTask = one;
                     }
@@ -916,7 +916,7 @@ namespace KA_Upgrade.DLL_Common
             if (isDemo)
                 return;
 
-            _tasks.Enqueue(task);
+            lock (_tasks) _tasks.Enqueue(task);
             _wh.Set();
         }
 
@@ -928,7 +928,7 @@ namespace KA_Upgrade.DLL_Common
             // a backlog.
             if (_tasks.Count < 2)
             {
-                _tasks.Enqueue(task);
+                lock (_tasks) _tasks.Enqueue(task);
                 _wh.Set();
             }
         }
@@ -945,10 +945,12 @@ namespace KA_Upgrade.DLL_Common
         public void Dispose()
         {
             // Clearing the flag ends both loops. Setting _wh wakes a worker blocked on an empty
-            // queue so Join can return, and the handle is closed only after the worker has exited.
+            // queue so Join can return, and the handle is closed only after both threads that set
+            // it have exited.
             isKillThread = false;
             _wh.Set();
             _worker.Join();
+            _timingPress.Join();
             _wh.Close();
         }
     }
