@@ -198,7 +198,7 @@ namespace KA_Upgrade
             if(pack.type == 0xa0)
             {
                 CurrentNum++;
-                ProgressBar_Pro.Value = Convert.ToDouble((Convert.ToDouble(CurrentNum + 1) / Convert.ToDouble(datapage.Count) * 100).ToString("f1"));
+                ProgressBar_Pro.Value = Convert.ToDouble((Convert.ToDouble(CurrentNum) / Convert.ToDouble(datapage.Count) * 100).ToString("f1"));
                 if (CurrentNum + 1 <= datapage.Count)//页数，可以向上移位算
                 {
                     timer.Enabled = false;
@@ -273,6 +273,11 @@ namespace KA_Upgrade
             {
                 Label_File_Path.Content = openFileDialog.SafeFileName;
                 logo_data = PublicFuntion_Common.FileToByte(openFileDialog.FileName);
+                if (logo_data.Length < Marshal.SizeOf(typeof(hdr_t)))
+                {
+                    Write_Log("Log: The selected file format does not match!");
+                    return;
+                }
                 hdr_t myhead = (hdr_t)(logo_data.ByteToStruct(typeof(hdr_t)));
                 if (myhead.head.ftype == 2)
                 { //如果是系统
@@ -308,11 +313,12 @@ namespace KA_Upgrade
                 ProgressBar_Pro.Value = 0;
                 CurrentNum = 0;
                 sendFun.EnqueueTask(MainWindow_Order.Set_Firmware(datapage[0], (ushort)datapage.Count, (ushort)CurrentNum));
+                timer.Enabled = true;
             }
         }
         private void MainWindows_Closing(object sender, CancelEventArgs e)
         {
-            if(CurrentNum>0)
+            if(!Select_Button.IsEnabled)
             {
                 if (System.Windows.MessageBox.Show("BREAK THE UPGRADING, SYSTEM WILL BE DESTROYED!", "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
