@@ -150,6 +150,10 @@ namespace KA_Upgrade.PublicFunction
         #region 对值进行合法化
         private void NumericBox_LostFocus(object sender, RoutedEventArgs e)
         {
+            if (inputBuff.Equals(""))
+            {
+                return;
+            }
            if (Type == 3)
 			{
 				if (inputBuff.Equals("OFF"))
@@ -347,7 +351,8 @@ namespace KA_Upgrade.PublicFunction
                         isSend = false;
                         if (SelectionStart == 0)
                         {
-                            Text = "0" + ".";
+                            Text = "0" + Text.Remove(0, SelectionLength);
+                            SelectionStart = 1;
                         }
                         e.Handled = false;
                     }
@@ -964,6 +969,10 @@ namespace KA_Upgrade.PublicFunction
             if (e.Key == Key.Down || e.Key == Key.Up)
             {
                 isSend = true;
+                if (Text.Equals("") || Text.Equals("-") || Text.Contains(" "))
+                {
+                    return;
+                }
                 double AKSStep = Convert.ToDouble(Text);
                 double increment = 0.0;
 
@@ -996,7 +1005,7 @@ namespace KA_Upgrade.PublicFunction
                     increment = 8;
                 }
 
-                if (e.Key == Key.Down)
+                if (e.Key == Key.Up)
                 {
                     AKSStep = AKSStep + increment;
                     if (AKSStep >= Convert.ToDouble(Maximum))
@@ -1010,7 +1019,7 @@ namespace KA_Upgrade.PublicFunction
 
                     Text = AKSStep.ToString();
                 }
-                else if (e.Key == Key.Up)
+                else if (e.Key == Key.Down)
                 {
                     AKSStep = AKSStep - increment;
                     if (AKSStep <= Convert.ToDouble(Minimum))

@@ -370,10 +370,12 @@ namespace KA_Upgrade.PublicFunction
                         isSend = false;
 
                         // The point key passes only once and only when DecimalPlaces is above 0;
-                        // typed at the very start, it first sets the text to "0.".
+                        // typed at the very start, it first puts a 0 in place of any selection
+                        // and the caret after it, so "12" becomes "0.12".
                         if (SelectionStart == 0)
                         {
-                            Text = "0.";
+                            Text = "0" + Text.Remove(0, SelectionLength);
+                            SelectionStart = 1;
                         }
                         e.Handled = false;
                         return;
@@ -579,10 +581,7 @@ namespace KA_Upgrade.PublicFunction
                 decimal num = Convert.ToDecimal(input);
 
                 //小数点保留位数
-                if (DecimalPlaces > 0)
-                {
-                    num = Math.Round(num, DecimalPlaces);
-                }
+                num = Math.Round(num, DecimalPlaces);
 
                 //判断输入的值是否超出限制
                 if (Minimum != 0 || Maximum != 0)
