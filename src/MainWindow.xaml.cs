@@ -273,12 +273,13 @@ namespace KA_Upgrade
             {
                 Label_File_Path.Content = openFileDialog.SafeFileName;
                 logo_data = PublicFuntion_Common.FileToByte(openFileDialog.FileName);
-                if (logo_data.Length < Marshal.SizeOf(typeof(hdr_t)))
+                object head = logo_data.ByteToStruct(typeof(hdr_t));
+                if (head == null)
                 {
                     Write_Log("Log: The selected file format does not match!");
                     return;
                 }
-                hdr_t myhead = (hdr_t)(logo_data.ByteToStruct(typeof(hdr_t)));
+                hdr_t myhead = (hdr_t)head;
                 if (myhead.head.ftype == 2)
                 { //如果是系统
                     if (fw.mode == 2)
