@@ -17,7 +17,7 @@ namespace KA_Upgrade
     public partial class MainWindow : Window,BackPress
     {
         public bool isInit = false;
-        public static List<byte[]> ReivedBuff = new List<byte[]>();
+        public static List<byte[]> ReceivedBuff = new List<byte[]>();
         public static USBHID usbHID = null;
         public static SendMessageHelper sendFun = null;
         public static fw_info_t fw;
@@ -148,12 +148,12 @@ namespace KA_Upgrade
             {
                 sendFun.EnqueueTask(MainWindow_Order.ResponseReceived(headerData.type, headerData.pid));
             }
-            if (ReivedBuff.Count == 0)
+            if (ReceivedBuff.Count == 0)
             {
                 if (headerData.pkts > 1)
                 {
                     byte[] temp = myRP.reportBuff.ClipByteArray(Marshal.SizeOf(typeof(packet_t)), headerData.dlen);
-                    ReivedBuff.Add(temp);
+                    ReceivedBuff.Add(temp);
                 }
                 else
                 {
@@ -164,16 +164,16 @@ namespace KA_Upgrade
             else
             {
                 byte[] temp = myRP.reportBuff.ClipByteArray(Marshal.SizeOf(typeof(packet_t)), headerData.dlen);
-                ReivedBuff.Add(temp);
+                ReceivedBuff.Add(temp);
                 if (headerData.pid == (headerData.pkts - 1))
                 {
                     byte[] rebuff = new byte[] { };
-                    for (int i = 0; i < ReivedBuff.Count; i++)
+                    for (int i = 0; i < ReceivedBuff.Count; i++)
                     {
-                        rebuff = rebuff.MergerByteArray(ReivedBuff[i]);
+                        rebuff = rebuff.MergerByteArray(ReceivedBuff[i]);
                     }
                     CmdProcess(headerData, rebuff);
-                    ReivedBuff.Clear();
+                    ReceivedBuff.Clear();
                 }
             }
         }
@@ -222,10 +222,10 @@ namespace KA_Upgrade
         public void InitSystemInfo(fw_info_t f)
         {
             isInit = false;
-            Label_Model.Content = "Model:" + f.model.BysteToString();
-            Label_CurrentBootVersion.Content = "BOOT Version:" + f.boot.BysteToString();
-            Label_CurrentMCUVersion.Content = "MCU Version:" + f.mcu.BysteToString();
-            Label_CurrentDSPVersion.Content = "DSP Version:" + f.dsp.BysteToString();
+            Label_Model.Content = "Model:" + f.model.BytesToString();
+            Label_CurrentBootVersion.Content = "BOOT Version:" + f.boot.BytesToString();
+            Label_CurrentMCUVersion.Content = "MCU Version:" + f.mcu.BytesToString();
+            Label_CurrentDSPVersion.Content = "DSP Version:" + f.dsp.BytesToString();
             isInit = true;
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -293,7 +293,7 @@ namespace KA_Upgrade
                 uint magic_xor = ~myhead.head.magic1;
                 if (DataMd5.Equals(md5head) && myhead.head.magic1.Equals(0xFF88AA99) && myhead.head.magic2.Equals(magic_xor)&& myhead.head.ftype <3)
                 {
-                    datapage = RS485Heard_Struct.IntercepteData(logo_data, 64 - Marshal.SizeOf(typeof(packet_t)));
+                    datapage = RS485Heard_Struct.SplitData(logo_data, 64 - Marshal.SizeOf(typeof(packet_t)));
                     Start_Button.IsEnabled = true;
                 }
                 else

@@ -341,7 +341,7 @@ namespace KA_Upgrade.DLL_Common
         /// </summary>
         /// <param name="bytes"></param>
         /// <returns></returns>
-        public static int[] ByteArrayToInttArray(byte[] bytes)
+        public static int[] ByteArrayToIntArray(byte[] bytes)
         {
             // Each group of four bytes becomes one int in machine byte order, and up to three
             // trailing bytes are dropped.
@@ -395,7 +395,7 @@ namespace KA_Upgrade.DLL_Common
         /// </summary>
         /// <param name="bytes"></param>
         /// <returns></returns>
-        public static string BysteToString(this byte[] bytes)
+        public static string BytesToString(this byte[] bytes)
         {
             // Decodes UTF-8 up to the first zero byte, or the whole array when there is none, e.g.
             // {0x48, 0x69, 0x00, 0x41} gives "Hi".
@@ -599,7 +599,7 @@ namespace KA_Upgrade.DLL_Common
     class RS485Heard_Struct
     {
 
-        public static byte[] SendUnicasttData(byte cmd, byte ack, UInt16 pktCnt, UInt16 pktId, byte[] sendData)
+        public static byte[] SendUnicastData(byte cmd, byte ack, UInt16 pktCnt, UInt16 pktId, byte[] sendData)
         {
             // Fills a packet_t header with the command, ack, packet count, packet id and payload
             // length, marshals it with StructToBytes, and returns the header bytes followed by the
@@ -620,7 +620,7 @@ namespace KA_Upgrade.DLL_Common
         /// 截取数据，按64字节为一包
         /// </summary>
         /// <param name="sendData"></param>
-        public static System.Collections.Generic.List<byte[]> IntercepteData(byte[] sendData, int len)
+        public static System.Collections.Generic.List<byte[]> SplitData(byte[] sendData, int len)
         {
             System.Collections.Generic.List<byte[]> arrayBuff = new System.Collections.Generic.List<byte[]> { };
 
@@ -786,7 +786,7 @@ namespace KA_Upgrade.DLL_Common
                         // after each later one. Shorter payloads go in one write.
                         if (task.data.Length > 64)
                         {
-                            System.Collections.Generic.List<byte[]> datas = RS485Heard_Struct.IntercepteData(task.data, 64);
+                            System.Collections.Generic.List<byte[]> datas = RS485Heard_Struct.SplitData(task.data, 64);
                             for (int j = 0; j < datas.Count; j++)
                             {
                                 if (forStop.Equals(true))
@@ -824,10 +824,10 @@ namespace KA_Upgrade.DLL_Common
                             if (revPntBack.Equals(-1))
                                 continue;
                             revPntBack = -1;
-                            int buffcnt = MainWindow.ReivedBuff.Count;
+                            int buffcnt = MainWindow.ReceivedBuff.Count;
                             if (task.data.Length > 64)
                             {
-                                System.Collections.Generic.List<byte[]> datas = RS485Heard_Struct.IntercepteData(task.data, 64);
+                                System.Collections.Generic.List<byte[]> datas = RS485Heard_Struct.SplitData(task.data, 64);
                                 for (int j = 0; j < datas.Count; j++)
                                 {
                                     if (forStop.Equals(true))
@@ -859,7 +859,7 @@ namespace KA_Upgrade.DLL_Common
                         }
                         else
                         {
-                            if (MainWindow.ReivedBuff.Count > 0)
+                            if (MainWindow.ReceivedBuff.Count > 0)
                             {
                                 continue;
                             }

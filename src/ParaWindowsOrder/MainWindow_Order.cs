@@ -18,7 +18,7 @@ namespace KA_System.ParaWindowsOrder
         /// </summary>
         public static Data_Return Query_Version()
         {
-            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicasttData(0xa1, 0, 1, 0, new byte[0]), null);
+            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicastData(0xa1, 0, 1, 0, new byte[0]), null);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace KA_System.ParaWindowsOrder
         /// </summary>
         public static Data_Return Set_Firmware(byte[] page, UInt16 count, UInt16 index)
         {
-            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicasttData(0xa0, 1, count, index, page), null);
+            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicastData(0xa0, 1, count, index, page), null);
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace KA_System.ParaWindowsOrder
         /// </summary>
         public static Data_Return Set_ReBoot()
         {
-            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicasttData(0xa2, 0, 1, 0, new byte[0]), null);
+            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicastData(0xa2, 0, 1, 0, new byte[0]), null);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace KA_System.ParaWindowsOrder
             ack_data_t ack = new ack_data_t();
             ack.type = type;
             byte[] data = PublicFuntion_Common.StructToBytes(ack, Marshal.SizeOf(ack));
-            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicasttData(0x05, 0, 1, pid, data), null);
+            return new Data_Return(1, waitTime, false, RS485Heard_Struct.SendUnicastData(0x05, 0, 1, pid, data), null);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace KA_Upgrade.Tests
             byte[] data = { 1, 0, 0xff, 0xff, 7 };
             Assert.Equal(new short[] { 1, -1 }, PublicFuntion_Common.ByteArrayToShortArray(data));
             Assert.Equal(new ushort[] { 1, 0xffff }, PublicFuntion_Common.ByteArrayToUshortArray(data));
-            Assert.Equal(new[] { -65535 }, PublicFuntion_Common.ByteArrayToInttArray(data));
+            Assert.Equal(new[] { -65535 }, PublicFuntion_Common.ByteArrayToIntArray(data));
             Assert.Equal(new uint[] { 0xffff0001 }, PublicFuntion_Common.ByteArrayToUintArray(data));
             Assert.Equal(new byte[] { 4, 3, 2, 1 }, PublicFuntion_Common.GetIdByte(0x01020304));
             Assert.Equal("4.3.2.1", PublicFuntion_Common.Int2IP(0x01020304));
@@ -54,9 +54,9 @@ namespace KA_Upgrade.Tests
             Assert.Equal(new byte[] { 0x48, 0x3f, 0 }, ascii.ClipByteArray(0, 3));
             byte[] field = PublicFuntion_Common.StrToByte20("中" + new string('x', 30));
             Assert.Equal(20, field.Length);
-            Assert.Equal("中" + new string('x', 17), field.BysteToString());
+            Assert.Equal("中" + new string('x', 17), field.BytesToString());
             Assert.Equal(25, PublicFuntion_Common.StrToByte25("ab").Length);
-            Assert.Equal("Hi", new byte[] { 0x48, 0x69, 0, 0x41 }.BysteToString());
+            Assert.Equal("Hi", new byte[] { 0x48, 0x69, 0, 0x41 }.BytesToString());
             Assert.True(PublicFuntion_Common.ByteCompare(new byte[] { 1, 2 }, new byte[] { 1, 2, 3 }));
             Assert.False(PublicFuntion_Common.ByteCompare(new byte[] { 1, 2 }, new byte[] { 1, 3 }));
             Assert.True(PublicFuntion_Common.WordsIScn("abc中"));

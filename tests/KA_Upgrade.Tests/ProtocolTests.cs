@@ -28,8 +28,8 @@ namespace KA_Upgrade.Tests
             byte[] info = new byte[] { 2 }.MergerByteArray(Text16("KA-1")).MergerByteArray(Text16("B1.0"))
                 .MergerByteArray(Text16("M2.1")).MergerByteArray(Text16("D3.2"));
             // The 65-byte reply comes in two reports that are joined before it is read.
-            byte[] first = RS485Heard_Struct.SendUnicasttData(0xa1, 0, 2, 0, info.ClipByteArray(0, 56));
-            byte[] second = RS485Heard_Struct.SendUnicasttData(0xa1, 1, 2, 1, info.ClipByteArray(56, 9));
+            byte[] first = RS485Heard_Struct.SendUnicastData(0xa1, 0, 2, 0, info.ClipByteArray(0, 56));
+            byte[] second = RS485Heard_Struct.SendUnicastData(0xa1, 1, 2, 1, info.ClipByteArray(56, 9));
             byte[] joined = new byte[0];
             foreach (byte[] report in new[] { first, second })
             {
@@ -38,10 +38,10 @@ namespace KA_Upgrade.Tests
             }
             fw_info_t fw = (fw_info_t)joined.ByteToStruct(typeof(fw_info_t));
             Assert.Equal(2, fw.mode);
-            Assert.Equal("KA-1", fw.model.BysteToString());
-            Assert.Equal("B1.0", fw.boot.BysteToString());
-            Assert.Equal("M2.1", fw.mcu.BysteToString());
-            Assert.Equal("D3.2", fw.dsp.BysteToString());
+            Assert.Equal("KA-1", fw.model.BytesToString());
+            Assert.Equal("B1.0", fw.boot.BytesToString());
+            Assert.Equal("M2.1", fw.mcu.BytesToString());
+            Assert.Equal("D3.2", fw.dsp.BytesToString());
 
             // The second report asked for an ack; the answer names its type and id.
             packet_t asked = (packet_t)second.ByteToStruct(typeof(packet_t));
@@ -77,7 +77,7 @@ namespace KA_Upgrade.Tests
             Assert.Equal(~hdr.head.magic1, hdr.head.magic2);
             Assert.Equal(2u, hdr.head.ftype);
 
-            var pages = RS485Heard_Struct.IntercepteData(read, 64 - Marshal.SizeOf(typeof(packet_t)));
+            var pages = RS485Heard_Struct.SplitData(read, 64 - Marshal.SizeOf(typeof(packet_t)));
             Assert.Equal(new[] { 56, 56, 16 }, pages.ConvertAll(p => p.Length));
             Assert.Equal(read.ClipByteArray(112, 16), pages[2]);
         }
@@ -98,7 +98,7 @@ namespace KA_Upgrade.Tests
             Assert.Equal(56, header.dlen);
             Assert.Equal(0x7f, task.data[63]);
 
-            byte[] ack = RS485Heard_Struct.SendUnicasttData(0x05, 0, 1, 0, new byte[] { 0xa0 });
+            byte[] ack = RS485Heard_Struct.SendUnicastData(0x05, 0, 1, 0, new byte[] { 0xa0 });
             packet_t ackHeader = (packet_t)ack.ByteToStruct(typeof(packet_t));
             ack_data_t ackData = (ack_data_t)ack.ClipByteArray(8, ackHeader.dlen).ByteToStruct(typeof(ack_data_t));
             Assert.Equal(0xa0, ackData.type);
@@ -111,12 +111,12 @@ namespace KA_Upgrade.Tests
         {
             byte[] data = new byte[150];
             data[149] = 9;
-            var pieces = RS485Heard_Struct.IntercepteData(data, 64);
+            var pieces = RS485Heard_Struct.SplitData(data, 64);
             Assert.Equal(new[] { 64, 64, 22 }, pieces.ConvertAll(p => p.Length));
             Assert.Equal(9, pieces[2][21]);
 
             byte[] shortData = new byte[10];
-            Assert.Same(shortData, RS485Heard_Struct.IntercepteData(shortData, 64)[0]);
+            Assert.Same(shortData, RS485Heard_Struct.SplitData(shortData, 64)[0]);
         }
     }
 }
