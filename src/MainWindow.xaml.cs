@@ -30,7 +30,7 @@ namespace KA_Upgrade
         public MainWindow()
         {
             InitializeComponent();
-            this.Closing += MainWindows_Closing;
+            this.Closing += MainWindow_Closing;
             usbHID = new USBHID();
             foreach (var item in usbHID.GetDeviceList())
             {
@@ -317,7 +317,7 @@ namespace KA_Upgrade
                 timer.Enabled = true;
             }
         }
-        private void MainWindows_Closing(object sender, CancelEventArgs e)
+        private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
             if(!Select_Button.IsEnabled)
             {
@@ -358,7 +358,7 @@ namespace KA_Upgrade
         }
 
         //拖动窗口
-        private void Wiindow_MouseMove(object sender, MouseButtonEventArgs e)
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.DragMove();
         }
