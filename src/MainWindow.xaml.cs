@@ -23,7 +23,7 @@ namespace KA_Upgrade
         public static fw_info_t fw;
         public static packet_t headerData;
         List<byte[]> datapage = new List<byte[]>();
-        public byte[] logo_data;
+        public byte[] firmware_data;
         public int CurrentNum = 0;
         System.Timers.Timer timer;
        
@@ -272,8 +272,8 @@ namespace KA_Upgrade
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 Label_File_Path.Content = openFileDialog.SafeFileName;
-                logo_data = PublicFuntion_Common.FileToByte(openFileDialog.FileName);
-                object head = logo_data.ByteToStruct(typeof(hdr_t));
+                firmware_data = PublicFuntion_Common.FileToByte(openFileDialog.FileName);
+                object head = firmware_data.ByteToStruct(typeof(hdr_t));
                 if (head == null)
                 {
                     Write_Log("Log: The selected file format does not match!");
@@ -288,12 +288,12 @@ namespace KA_Upgrade
                         return;
                     }
                 }
-                string md5head = Md5Func(logo_data.ClipByteArray(16, logo_data.Length - 16));
-                string DataMd5 = PublicFuntion_Common.byteToHexStr(myhead.md5, 16).ToLower().Replace(" ", "");
+                string dataMd5 = Md5Func(firmware_data.ClipByteArray(16, firmware_data.Length - 16));
+                string headMd5 = PublicFuntion_Common.byteToHexStr(myhead.md5, 16).ToLower().Replace(" ", "");
                 uint magic_xor = ~myhead.head.magic1;
-                if (DataMd5.Equals(md5head) && myhead.head.magic1.Equals(0xFF88AA99) && myhead.head.magic2.Equals(magic_xor)&& myhead.head.ftype <3)
+                if (headMd5.Equals(dataMd5) && myhead.head.magic1.Equals(0xFF88AA99) && myhead.head.magic2.Equals(magic_xor)&& myhead.head.ftype <3)
                 {
-                    datapage = RS485Heard_Struct.SplitData(logo_data, 64 - Marshal.SizeOf(typeof(packet_t)));
+                    datapage = RS485Heard_Struct.SplitData(firmware_data, 64 - Marshal.SizeOf(typeof(packet_t)));
                     Start_Button.IsEnabled = true;
                 }
                 else
