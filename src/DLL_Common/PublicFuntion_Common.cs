@@ -18,11 +18,11 @@ namespace KA_Upgrade.DLL_Common
     public static class PublicFuntion_Common
     {
         /// <summary>
-        ///异或校验  
+        ///累加和校验  
         /// </summary>
         /// <param name="bytes"></param>
-        /// <returns>异或校验是否成功</returns>
-        public static Boolean byteArrayCRC(byte[] bytes)
+        /// <returns>累加和校验是否成功</returns>
+        public static Boolean byteArraySumCheck(byte[] bytes)
         {
             // Adds every byte except the last two into a 16-bit sum that wraps past 65535, then
             // compares it with the last two bytes read as one ushort in machine byte order (low
@@ -167,15 +167,15 @@ namespace KA_Upgrade.DLL_Common
         /// byte数组转为十六进制字符串
         /// </summary>
         /// <param name="bytes"></param>
-        /// <param name="starIndex"></param>
+        /// <param name="startIndex"></param>
         /// <param name="len"></param>
         /// <returns></returns>
-        public static string byteToHexStr(byte[] bytes,int starIndex,int len)
+        public static string byteToCharStr(byte[] bytes,int startIndex,int len)
         {
-            // Despite the name, each byte becomes the character with that code rather than hex
-            // digits, each followed by a space: {0x41, 0x42} gives "A B ".
+            // Each byte becomes the character with that code, followed by a space: {0x41, 0x42}
+            // gives "A B ".
             string returnStr = "";
-            for (int i = starIndex; i < starIndex+len; i++)
+            for (int i = startIndex; i < startIndex+len; i++)
             {                 
                 returnStr += System.Convert.ToChar(bytes[i]).ToString() + " ";
             }            
@@ -329,8 +329,8 @@ namespace KA_Upgrade.DLL_Common
         /// <returns></returns>
         public static ushort[] ByteArrayToUshortArray(byte[] bytes)
         {
-            // Same pairing as ByteArrayToShortArray but unsigned; byteArrayCRC reads its two-byte
-            // trailer this way.
+            // Same pairing as ByteArrayToShortArray but unsigned; byteArraySumCheck reads its
+            // two-byte trailer this way.
             ushort[] ushorts = new ushort[bytes.Length / 2];
             Buffer.BlockCopy(bytes, 0, ushorts, 0, ushorts.Length * 2);
             return ushorts;
@@ -884,14 +884,14 @@ namespace KA_Upgrade.DLL_Common
             Data_Return lastTask = null;
             while (isKillThread)
             {
-                if (one != null)
+                if (timedTask != null)
                 {
                     // This Equals is reference equality, because Data_Return does not override it;
                     // a new object with identical contents is queued again.
-                    if (!one.Equals(lastTask)) {
-                        lock (_tasks) _tasks.Enqueue(one);
+                    if (!timedTask.Equals(lastTask)) {
+                        lock (_tasks) _tasks.Enqueue(timedTask);
                         _wh.Set();
-                        lastTask = one;
+                        lastTask = timedTask;
                     }
                 }
                 // Polls every 150 ms, so if EnqueueTask3 is called twice within that time only the
@@ -903,7 +903,7 @@ namespace KA_Upgrade.DLL_Common
         /// <summary>
         /// Latest task handed over by EnqueueTask3 and picked up by the timer thread.
         /// </summary>
-        Data_Return one = null;
+        Data_Return timedTask = null;
 
         /// <summary>
         /// 压入发送队列
@@ -939,7 +939,7 @@ namespace KA_Upgrade.DLL_Common
             if (isDemo)
                 return;
             // Only replaces the pending task; the timer thread queues it on its next pass.
-            one = task;
+            timedTask = task;
         }
 
         public void Dispose()

@@ -9,10 +9,10 @@ namespace KA_Upgrade.Tests
         [Fact]
         public void SumCheckComparesTheLowByteFirstTrailer()
         {
-            Assert.True(PublicFuntion_Common.byteArrayCRC(new byte[] { 1, 2, 3, 6, 0 }));
-            Assert.True(PublicFuntion_Common.byteArrayCRC(new byte[] { 0xff, 0xff, 0xfe, 0x01 }));
-            Assert.False(PublicFuntion_Common.byteArrayCRC(new byte[] { 1, 2, 3, 0, 6 }));
-            Assert.False(PublicFuntion_Common.byteArrayCRC(new byte[] { 0, 0 }));
+            Assert.True(PublicFuntion_Common.byteArraySumCheck(new byte[] { 1, 2, 3, 6, 0 }));
+            Assert.True(PublicFuntion_Common.byteArraySumCheck(new byte[] { 0xff, 0xff, 0xfe, 0x01 }));
+            Assert.False(PublicFuntion_Common.byteArraySumCheck(new byte[] { 1, 2, 3, 0, 6 }));
+            Assert.False(PublicFuntion_Common.byteArraySumCheck(new byte[] { 0, 0 }));
         }
 
         [Fact]
@@ -45,7 +45,7 @@ namespace KA_Upgrade.Tests
         public void TextAndHexConversions()
         {
             Assert.Equal("0A FF ", PublicFuntion_Common.byteToHexStr(new byte[] { 0x0a, 0xff, 1 }, 2));
-            Assert.Equal("A B ", PublicFuntion_Common.byteToHexStr(new byte[] { 0, 0x41, 0x42 }, 1, 2));
+            Assert.Equal("A B ", PublicFuntion_Common.byteToCharStr(new byte[] { 0, 0x41, 0x42 }, 1, 2));
             Assert.Equal("123", PublicFuntion_Common.byteToStringByPassword(new byte[] { 1, 23, 4 }, 2));
             Assert.Equal(new byte[] { 0x0a, 0x1f }, PublicFuntion_Common.StrToHex3Bytes(" 0A 1f "));
             Assert.Throws<FormatException>(() => PublicFuntion_Common.StrToHex3Bytes("0G"));
