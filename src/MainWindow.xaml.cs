@@ -96,7 +96,6 @@ namespace KA_Upgrade
                 if (MessageBox.Show("Whether equipment connection is disconnected, reconnect the device！", "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     usbHID.CloseDevice();
-                    usbHID = null;
                     usbHID = new USBHID();
                     foreach (var item in usbHID.GetDeviceList())
                     {

@@ -119,8 +119,7 @@ namespace KA_Upgrade.DLL_Common
             // 0x1F}; a token that is not hex or exceeds FF throws.
             string[] str = hex.Trim().Split(' ');
             byte[] bytes = new byte[str.Length];
-            int len = bytes.Length;
-            for (int i = 0; i < len; i++)
+            for (int i = 0; i < bytes.Length; i++)
             {
                 bytes[i] = Convert.ToByte(str[i], 16);
             }
@@ -255,10 +254,10 @@ namespace KA_Upgrade.DLL_Common
             {
                 return toBytes;
             }
-            IntPtr formPtr = Marshal.AllocHGlobal(len);
-            Marshal.Copy(bytes, startIndex, formPtr, len);
-            Marshal.Copy(formPtr, toBytes, 0, len);
-            Marshal.FreeHGlobal(formPtr);
+            IntPtr fromPtr = Marshal.AllocHGlobal(len);
+            Marshal.Copy(bytes, startIndex, fromPtr, len);
+            Marshal.Copy(fromPtr, toBytes, 0, len);
+            Marshal.FreeHGlobal(fromPtr);
             return toBytes;
         }
 
@@ -279,10 +278,10 @@ namespace KA_Upgrade.DLL_Common
             {
                 return toShorts;
             }
-            IntPtr formPtr = Marshal.AllocHGlobal(len * 2);
-            Marshal.Copy(shorts, startIndex, formPtr, len);
-            Marshal.Copy(formPtr, toShorts, 0, len);
-            Marshal.FreeHGlobal(formPtr);
+            IntPtr fromPtr = Marshal.AllocHGlobal(len * 2);
+            Marshal.Copy(shorts, startIndex, fromPtr, len);
+            Marshal.Copy(fromPtr, toShorts, 0, len);
+            Marshal.FreeHGlobal(fromPtr);
             return toShorts;
         }
 
@@ -446,9 +445,9 @@ namespace KA_Upgrade.DLL_Common
             System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
-                byte[] buffur = new byte[fs.Length];
-                fs.Read(buffur, 0, (int)fs.Length);
-                return buffur;
+                byte[] buffer = new byte[fs.Length];
+                fs.Read(buffer, 0, (int)fs.Length);
+                return buffer;
             }
             catch (System.Exception) { return null; }
             finally
@@ -609,7 +608,6 @@ namespace KA_Upgrade.DLL_Common
             packet.nck = ack;
             packet.pkts = pktCnt;
             packet.pid = pktId;
-            int packetLen = Marshal.SizeOf(packet);
             // The recorded length covers the payload only, not the header.
             packet.dlen = (UInt16)sendData.Length;
 

@@ -1049,7 +1049,7 @@ namespace KA_Upgrade.PublicFunction
                 decimal value = Convert.ToDecimal(input);
                 if (DecimalPlaces > 0)
                 {
-                    value = Math.Round(value, (int)DecimalPlaces);
+                    value = Math.Round(value, DecimalPlaces);
                 }
 
                 if (Minimum != 0 || Maximum != 0)

@@ -185,9 +185,7 @@ namespace KA_Upgrade.PublicFunction
             // Value = 2.5m sets Text to "2.5", which in turn runs OnTextChanged on the new
             // content.
             decimal v = (decimal)baseValue;
-            PublicFuntion_NumericTextBox1 txtBox = d as PublicFuntion_NumericTextBox1;
-
-            txtBox.Text = v.ToString();
+            (d as PublicFuntion_NumericTextBox1).Text = v.ToString();
             return v;
 
         }
