@@ -303,9 +303,9 @@ namespace KA_Upgrade.PublicFunction
                     isSend = false;
 
                     // A digit after the point is allowed only while fewer than DecimalPlaces
-                    // decimals exist. With 2 places, "3.1" gives 4 - 1 - 1 = 2... rather, length 3
-                    // minus index 1 minus 1 gives 1, so another digit passes; "3.14" gives 2 and
-                    // is refused. Digits before the point always pass.
+                    // decimals exist. With 2 places, "3.1" gives length 3 minus index 1 minus 1 = 1,
+                    // so another digit passes; "3.14" gives 2 and is refused. Digits before the
+                    // point always pass.
                     if (pntIndex != -1 && SelectionStart > pntIndex)
                     {
                         if (Text.Length - pntIndex - 1 < DecimalPlaces)
