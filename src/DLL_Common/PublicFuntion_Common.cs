@@ -722,10 +722,10 @@ namespace KA_Upgrade.DLL_Common
         /// <summary>
         /// 构造函数
         /// </summary>
-        public SendMessageHelper(MainWindow mainWon)
+        public SendMessageHelper(MainWindow mainWindow)
         {
             // Only stores the window; no thread runs until Start.
-            this.main = mainWon;
+            this.main = mainWindow;
         }
 
         /// <summary>
