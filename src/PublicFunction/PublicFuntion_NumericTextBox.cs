@@ -192,10 +192,7 @@ namespace KA_Upgrade.PublicFunction
 			}
 			else
 			{
-				if (!inputBuff.Equals(""))
-				{
-					Value = Convert.ToDecimal(inputBuff);
-				}
+				Value = Convert.ToDecimal(inputBuff);
 			}
         }
         #endregion
